@@ -123,7 +123,7 @@ public static class ScanShellDataCorrector
 
     private static string NormalizeName(string value)
     {
-        return new string(value.Where(char.IsLetter).Select(char.ToUpperInvariant).ToArray());
+        return new string(value.Where(char.IsLetterOrDigit).Select(char.ToUpperInvariant).ToArray());
     }
 
     private static string ToTitleCase(string value)

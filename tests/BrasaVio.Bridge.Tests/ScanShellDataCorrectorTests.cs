@@ -5,6 +5,7 @@ public class ScanShellDataCorrectorTests
 {
     [Theory]
     [InlineData("JQHN", "John", 0.94)]
+    [InlineData("J0HN", "John", 0.94)]
     [InlineData(" joHN ", "John", null)]
     [InlineData("Al", "Al", null)]
     [InlineData("Xyzzy", "Xyzzy", null)]
