@@ -129,7 +129,7 @@ public sealed partial class ScanShellService : IDisposable
                 _scanner.Resolution = 300;
             });
             ThrowIfSdkError(RunStage("scan license image to file", () => _scanner!.ScanToFileEx(_scanPath)), "ScanShell scan failed");
-            ThrowIfSdkError(RunStage("rotate scanned image", () => _image!.RotateImage("", Angle0, 0, _scanPath)), "ScanShell image rotation failed");
+            ThrowIfSdkError(RunStage("rotate scanned image", () => _image!.RotateImage("", Angle0, SaveToFile, _scanPath)), "ScanShell image rotation failed");
             var result = RunStage("extract driver license data", ExtractLicense);
 
             return result with
