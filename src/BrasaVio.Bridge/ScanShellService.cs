@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Serialization;
 using System.Threading;
 
 public sealed partial class ScanShellService : IDisposable
@@ -268,7 +267,7 @@ public sealed partial class ScanShellService : IDisposable
             return null;
         }
 
-        return System.Reflection.Assembly.LoadFrom(path).GetType(component.TypeName);
+        return Assembly.LoadFrom(path).GetType(component.TypeName);
     }
 
     private static object CreateInstanceFromSdkType(Type type, string typeName)
@@ -372,7 +371,7 @@ public sealed partial class ScanShellService : IDisposable
         {
             action();
         }
-        catch (System.Reflection.TargetInvocationException ex) when (ex.InnerException is not null)
+        catch (TargetInvocationException ex) when (ex.InnerException is not null)
         {
             throw new InvalidOperationException($"ScanShell stage failed: {stage}. {DescribeException(ex.InnerException)}", ex.InnerException);
         }
@@ -388,7 +387,7 @@ public sealed partial class ScanShellService : IDisposable
         {
             return action();
         }
-        catch (System.Reflection.TargetInvocationException ex) when (ex.InnerException is not null)
+        catch (TargetInvocationException ex) when (ex.InnerException is not null)
         {
             throw new InvalidOperationException($"ScanShell stage failed: {stage}. {DescribeException(ex.InnerException)}", ex.InnerException);
         }
@@ -435,7 +434,7 @@ public sealed partial class ScanShellService : IDisposable
     {
         return instance.GetType().InvokeMember(
             methodName,
-            System.Reflection.BindingFlags.InvokeMethod,
+            BindingFlags.InvokeMethod,
             Type.DefaultBinder,
             instance,
             args);
@@ -445,7 +444,7 @@ public sealed partial class ScanShellService : IDisposable
     {
         return instance.GetType().InvokeMember(
             propertyName,
-            System.Reflection.BindingFlags.GetProperty,
+            BindingFlags.GetProperty,
             Type.DefaultBinder,
             instance,
             null);
@@ -455,7 +454,7 @@ public sealed partial class ScanShellService : IDisposable
     {
         instance.GetType().InvokeMember(
             propertyName,
-            System.Reflection.BindingFlags.SetProperty,
+            BindingFlags.SetProperty,
             Type.DefaultBinder,
             instance,
             new[] { value });
@@ -691,7 +690,7 @@ public sealed partial class ScanShellService : IDisposable
         {
             _ = component?.GetType().InvokeMember(
                 methodName,
-                System.Reflection.BindingFlags.InvokeMethod,
+                BindingFlags.InvokeMethod,
                 Type.DefaultBinder,
                 component,
                 null);
