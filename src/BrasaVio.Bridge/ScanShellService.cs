@@ -158,7 +158,7 @@ public sealed partial class ScanShellService : IDisposable
 
     private T InvokeOnSta<T>(Func<T> callback)
     {
-        var workItem = new ScanShellWorkItem(() => callback()!);
+        var workItem = new ScanShellWorkItem(() => callback());
         _staWorkItems.Add(workItem);
         return (T)workItem.Task.GetAwaiter().GetResult();
     }
